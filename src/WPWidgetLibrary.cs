@@ -9,6 +9,7 @@ namespace Lannoria.WidgetLibrary
     public class WPWidgetLibrary
     {
         List<string> m_Subfolders = new List<string>();
+        const string m_FirstRunMarker = "widgetlibraryappcheck.wdg";
 
         /// <summary>
         /// If you have a file structure like this:
@@ -202,14 +203,16 @@ namespace Lannoria.WidgetLibrary
         /// </summary>
         private void deleteDirectory(IsolatedStorageFile isolatedStorageFile, string root)
         {
-            var files = isolatedStorageFile.GetFileNames(root + "/*");
+            var files = isolatedStorageFile.GetFileNames((root + "/*").TrimStart('/'));
             foreach (var file in files)
             {
+                if (root == string.Empty && file == m_FirstRunMarker) //keep the first-run marker
+                    continue;
                 isolatedStorageFile.DeleteFile(root + "/" + file);
                 System.Diagnostics.Debug.WriteLine(root + "/" + file + " deleted!");
             }
 
-            var dirs = isolatedStorageFile.GetDirectoryNames(root + "/*");
+            var dirs = isolatedStorageFile.GetDirectoryNames((root + "/*").TrimStart('/'));
 
             foreach (var d in dirs)
             {
@@ -229,7 +232,7 @@ namespace Lannoria.WidgetLibrary
         {
             using (var appStorage = IsolatedStorageFile.GetUserStoreForApplication())
             {
-                string fileName = "widgetlibraryappcheck.wdg";
+                string fileName = m_FirstRunMarker;
                 if (!appStorage.FileExists(fileName))
                 {
                     using (IsolatedStorageFileStream stream = appStorage.OpenFile(fileName, FileMode.Create))
