@@ -17,9 +17,9 @@ namespace Tests
 
         public WPWidgetLibraryTests()
         {
-            using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
+            using (IsolatedStorageFile isoFile = store())
             {
-                store.Remove();
+                isoFile.Remove();
             }
         }
 
