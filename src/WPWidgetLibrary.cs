@@ -57,7 +57,8 @@ namespace Lannoria.WidgetLibrary
 
                         string assemblyNameReplacement = webResource.Substring(0, tmp + htmlFolder.Length + 1);
 
-                        copyFile(isolatedStorageFile, getFileNameFromResourceName(assemblyNameReplacement, webResource), callingAssembly.GetManifestResourceStream(webResource));
+                        using (Stream webResourceStream = callingAssembly.GetManifestResourceStream(webResource))
+                            copyFile(isolatedStorageFile, getFileNameFromResourceName(assemblyNameReplacement, webResource), webResourceStream);
                     }
                 }
             }
