@@ -66,8 +66,7 @@ namespace Lannoria.WidgetLibrary
 
         private bool iswebResource(string webResource)
         {
-            string name = webResource;
-            string[] split = name.Split('.');
+            string[] split = webResource.Split('.');
 
             // We assume that last extension part of resource name is always file extension
             if (IsWebExtension(split[split.Length - 1])) return true;
@@ -233,10 +232,9 @@ namespace Lannoria.WidgetLibrary
         {
             using (var appStorage = IsolatedStorageFile.GetUserStoreForApplication())
             {
-                string fileName = m_FirstRunMarker;
-                if (!appStorage.FileExists(fileName))
+                if (!appStorage.FileExists(m_FirstRunMarker))
                 {
-                    using (IsolatedStorageFileStream stream = appStorage.OpenFile(fileName, FileMode.Create))
+                    using (IsolatedStorageFileStream stream = appStorage.OpenFile(m_FirstRunMarker, FileMode.Create))
                     {
                         stream.Write(new byte[] { 1, }, 0, 1);
                     }
