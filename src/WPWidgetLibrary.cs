@@ -46,16 +46,16 @@ namespace Lannoria.WidgetLibrary
 
                 foreach (var webResource in callingAssembly.GetManifestResourceNames())
                 {
-                    if (iswebResource(webResource))
+                    if (isWebResource(webResource))
                     {
-                        int tmp = webResource.ToLower().IndexOf(htmlFolder.ToLower());
+                        int htmlFolderIndex = webResource.ToLower().IndexOf(htmlFolder.ToLower());
 
                         // The folder must be found after the start of the name, so a match at
                         // index 0 is refused as well as no match.
-                        if (tmp <= 0)
+                        if (htmlFolderIndex <= 0)
                             throw new InvalidOperationException("invalid resource name.");
 
-                        string assemblyNameReplacement = webResource.Substring(0, tmp + htmlFolder.Length + 1);
+                        string assemblyNameReplacement = webResource.Substring(0, htmlFolderIndex + htmlFolder.Length + 1);
 
                         using (Stream webResourceStream = callingAssembly.GetManifestResourceStream(webResource))
                             copyFile(isolatedStorageFile, getFileNameFromResourceName(assemblyNameReplacement, webResource), webResourceStream);
@@ -64,7 +64,7 @@ namespace Lannoria.WidgetLibrary
             }
         }
 
-        private bool iswebResource(string webResource)
+        private bool isWebResource(string webResource)
         {
             string[] split = webResource.Split('.');
 
