@@ -31,7 +31,7 @@ namespace Lannoria.WidgetLibrary
 
             // Returns true once the marker file exists; the first call writes the marker and
             // returns false, so install work continues only then.
-            if (IsFirstTimeRun()) return; //it's not first time application runs
+            if (HasRunBefore()) return; //it's not first time application runs
             System.Diagnostics.Debug.WriteLine("Application runs for the first time!");
 
             resolveSubfolders(htmlDirs); //creates hierarchy
@@ -228,7 +228,7 @@ namespace Lannoria.WidgetLibrary
             }
         }
 
-        private bool IsFirstTimeRun()
+        private bool HasRunBefore()
         {
             using (var appStorage = IsolatedStorageFile.GetUserStoreForApplication())
             {
